@@ -22,11 +22,14 @@ namespace QUATEVIA.API.PP.MCO.AGRAF.Tests
         [Fact]
         public void ProcessControl_ReportsTheFlaggedStaysWithTheirRssAndInvoiceNumbers()
         {
-            Result r = TwoStays().Run();
+            Extract e = TwoStays();
+            Result r = e.Run();
 
             Assert.Equal("12:1 116:1", r.Flagged());
             Assert.Contains("12;\"RSS1\";\"ADMRSS1\";05M09Z", r.Detail);
             Assert.Contains("116;\"FACT00002\";\"1234567890123\";12;\"001\"", r.Detail);
+            // no intermediate file is left in the working folder
+            Assert.Empty(Directory.GetFiles(e.Dir + "/wks", "*.txt"));
         }
 
         [Fact]

@@ -561,6 +561,8 @@ namespace QUATEVIA.API.PP.MCO.AGRAF
                 File.Delete(this.WorkingDirectory + "\\" + "info_rsfb.txt");
                 File.Delete(this.WorkingDirectory + "\\" + "info_rsfa.imp.txt");
                 File.Delete(this.WorkingDirectory + "\\" + "info_rsfb.imp.txt");
+                File.Delete(this.WorkingDirectory + "\\" + "info_rsfc.imp.txt");
+                File.Delete(this.WorkingDirectory + "\\" + "info_rsfi.imp.txt");
                 File.Delete(this.WorkingDirectory + "\\" + "info_fact.imp.txt");
                 File.Delete(this.WorkingDirectory + "\\" + "info_fact.txt");
             }// fin du finally
