@@ -154,7 +154,8 @@ namespace System.Data.OleDb
                 bool skip = ini.TryGetValue("ColNameHeader", out header) && header.Equals("True", StringComparison.OrdinalIgnoreCase);
                 foreach (string line in File.ReadAllLines(Path.Combine(dir, file), Encoding.Default))
                 {
-                    if (skip || line.Trim() == "") { skip = false; continue; }
+                    if (skip) { skip = false; continue; }
+                    if (line.Trim() == "") continue;
                     string[] fields = line.Split(delimiter);
                     cmd.Parameters.Clear();
                     for (int i = 0; i < names.Count; i++)
