@@ -78,17 +78,19 @@ namespace QUATEVIA.API.PP.MCO.AGRAF.Tests
         }
 
         [Fact]
-        public void Test911_FlagsSeveralGhsLines_ButNotAStayWithACreditNorTheGhmOfChiresth()
+        public void Test911_FlagsSeveralGhsLinesAnd14Z08ZStays_ButNotAStayWithACreditNorTheGhmOfChiresth()
         {
             Base b = new Base().Tariffs();
             foreach (string seq in new[] { "0000000001", "0000000002", "0000000003" })
                 b.Stay(seq, seq == "0000000003" ? "09Z02Z" : "05M09Z", "5301")
                     .B(seq, "GHS", "0100000", "00100000", "5301").B(seq, "GHS", "0100000", "00100000", "5302");
             b.Invoice("0000000002c", "0000000002", "5", "100000");
+            // a 14Z08Z stay with a single GHS line
+            b.Stay("0000000004", "14Z08Z", "5301").B("0000000004", "GHS", "0100000", "00100000", "5301");
 
             Result r = b.Run();
 
-            Assert.Equal(1, r.Count[911]);
+            Assert.Equal(2, r.Count[911]);
             Assert.Contains("911;\"F0000000001\";\"1234567890123\";12;\"001\"", r.Detail);
         }
 

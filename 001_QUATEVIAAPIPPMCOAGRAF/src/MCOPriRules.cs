@@ -1239,7 +1239,7 @@ namespace QUATEVIA.API.PP.MCO.AGRAF
                 o.doREQ_ACT("CREATE TABLE sansghs(NOSEQ TEXT(10) )");
                 o.doREQ_ACT(@"INSERT INTO sansghs 
                                 SELECT DISTINCT V.NOSEQ FROM INFO_RSFB_V911 V, INFO_RSFA A,INFO_RSA S
-                                WHERE (V.CODE in('GHS','FACT0','FACTA') and LEFT(V.code,2) in ('D0','D1','D2') and S.ghm='14Z08Z')
+                                WHERE ((V.CODE in('GHS','FACT0','FACTA') or LEFT(V.code,2) in ('D0','D1','D2')) and S.ghm='14Z08Z')
                                 And V.NOSEQ = A.NOSEQ And A.NATOP<>'5'
                                 And V.NOSEQ = S.NOSEQ 
                                 GROUP BY V.NOSEQ HAVING COUNT(*)<2");
@@ -1248,7 +1248,7 @@ namespace QUATEVIA.API.PP.MCO.AGRAF
                 o.doREQ_ACT("CREATE TABLE sansghs2(NOSEQ TEXT(10) )");
                 o.doREQ_ACT(@"INSERT INTO sansghs2 
                                 SELECT DISTINCT V.NOSEQ FROM INFO_RSFB_V911 V, INFO_RSFA A,INFO_RSA S
-                                WHERE (V.CODE in('GHS','FACT0','FACTA') and LEFT(V.code,2) in ('D0','D1','D2') and S.ghm='14Z08Z')
+                                WHERE ((V.CODE in('GHS','FACT0','FACTA') or LEFT(V.code,2) in ('D0','D1','D2')) and S.ghm='14Z08Z')
                                 And V.NOSEQ = A.NOSEQ And A.NATOP<>'5'
                                 And V.NOSEQ = S.NOSEQ 
                                 GROUP BY V.NOSEQ HAVING COUNT(*)>1");
