@@ -42,7 +42,7 @@ namespace QUATEVIA.API.PP.MCO.AGRAF
         private string ficrsa;    // RSA
         private string ficrsfa;   // RSFA points A B C et I
         private string ficrsf;    // RSF
-        private string fctra;     // TRA
+        private string fictra;    // TRA
         private string refdir;    // Répertoire des références
         private string wksdir;    // Répertoire de travail
         private string logdir;    // Répertoire des journaux
@@ -142,12 +142,12 @@ namespace QUATEVIA.API.PP.MCO.AGRAF
         {
             set
             {
-                this.fctra = value;
+                this.fictra = value;
             }
 
             get
             {
-                return this.fctra;
+                return this.fictra;
             }
         }
         //-------------------------------------------------------------------------------------------------------
