@@ -738,7 +738,7 @@ namespace QUATEVIA.API.PP.MCO.AGRAF
 
 
         //Tests 107 à 122 : valorisation ACE
-        void Process_T107_114()
+        void Process_T107To122()
         {
             try
             {
@@ -1445,7 +1445,7 @@ namespace QUATEVIA.API.PP.MCO.AGRAF
                 o.doREQ_ACT("DROP TABLE T1");
                 //fin 106
                 // Test 107-122
-                Process_T107_114();
+                Process_T107To122();
             }
             catch (Exception e)
             {
