@@ -811,7 +811,7 @@ namespace QUATEVIA.API.PP.MCO.AGRAF
                 // The geographic coefficient comes from the first FINESS value returned. The value
                 // must have at least four characters, because both switches take a substring of
                 // it.
-                fin = ((object)o.doREQ_SEL("select finess from info_rsa")).ToString();
+                fin = o.doREQ_SEL("select finess from info_rsa").ToString();
                 if (fin != "")
                 {
                     // First-pass coefficients by two-character prefix: 1.07 for the listed
