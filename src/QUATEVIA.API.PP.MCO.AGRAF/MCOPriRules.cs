@@ -1466,8 +1466,8 @@ namespace QUATEVIA.API.PP.MCO.AGRAF
 								SELECT RES_CTL_MT2A.NOTEST, Count(RES_CTL_MT2A.NOSEQ) AS EFF
 								FROM RES_CTL_MT2A GROUP BY RES_CTL_MT2A.NOTEST");
                 // Adds a zero count for every labelled test with no result, so each label appears
-                // in the report. Codes recorded without a label, such as 14, are counted above but
-                // never printed, because the report joins on LIB_CTL_MT2A.
+                // in the report. A code recorded without a label is counted above but never
+                // printed, because the report joins on LIB_CTL_MT2A.
                 o.doREQ_ACT(@"INSERT INTO SYNTH_CTL_MT2A SELECT LIB_CTL_MT2A.NOTEST, 0 AS EFF
 								FROM LIB_CTL_MT2A LEFT JOIN RES_CTL_MT2A ON LIB_CTL_MT2A.NOTEST = RES_CTL_MT2A.NOTEST 
                                 WHERE (((RES_CTL_MT2A.NOSEQ) Is Null))");
